@@ -64,12 +64,10 @@ namespace DalteTix.Expends
 
                 return (T)Convert.ChangeType(from, tp);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 ("转换错误 : {0} ，到 {1}".Format( from.ToString(), tp.FullName)).ToDeviceErrorLog();
-                // Rethrowing with "throw ex" resets the stack trace to this method, so the
-                // original throw site is lost from the trace.
-                throw ex;
+                throw;
             }
         }
 
@@ -108,9 +106,8 @@ namespace DalteTix.Expends
             // = start.Length, a missing end gives -1 and Substring throws. Example: "a[xy]b" with
             // "[" and "]" gives startPos 2, end 4, result "xy".
             var startPos = str.IndexOf(start) + start.Length;
-            // Searches from the beginning, not after start, so an end marker that also occurs
-            // before start cuts the wrong span or throws.
-            var end_pos = str.IndexOf(end);
+            // Searches after start, so an end marker that also occurs before start is passed over.
+            var end_pos = str.IndexOf(end, startPos);
             return str.Substring(startPos, end_pos - startPos);
         }
 

@@ -27,10 +27,7 @@ public class TomDevice : DalteTixDevice
     private Process logcat;
     private Task logcatReader;
 
-    public TomDevice(string serial)
-    {
-        this.serial = serial;
-    }
+    public TomDevice(string serial) => this.serial = serial;
 
     public bool IsConnected => GetState() == DeviceState.Online;
 
@@ -54,9 +51,6 @@ public class TomDevice : DalteTixDevice
         RedirectStandardError = true
     };
 
-    /// <summary>
-    /// Runs adb: its stdout and stderr lines, and its exit code. Check throws where it fails, Try logs it.
-    /// </summary>
     private (AdbCommandResult Result, int Code) Run(string args)
     {
         using (var process = Process.Start(StartInfo(args)))
@@ -137,7 +131,7 @@ public class TomDevice : DalteTixDevice
         }
     }
 
-    public Version ServerVersion() => new Version(Run("version").Result.Outputs[0].GetStartStr("version ").Trim());
+    public Version ServerVersion() => new Version(Run("version").Result.Outputs[0].GetStartStr("version "));
 
     public void ReStartServer()
     {
@@ -254,9 +248,9 @@ public class TomDevice : DalteTixDevice
     public void InistallApk(string apkPath, bool reinstall = false)
     {
         var result = Run($"install {(reinstall ? "-r " : "")}{Quote(apkPath)}").Result;
+        var text = Text(result);
         if (result.Outputs.Contains("Success")) return;
-        if (Text(result).Contains("INSTALL_FAILED_OLDER_SDK")) throw Log(new InstallVersionNotSupportException(Text(result)));
-        throw Log(new AdbCommandExecException(Text(result)));
+        throw Log(text.Contains("INSTALL_FAILED_OLDER_SDK") ? new InstallVersionNotSupportException(text) : (Exception)new AdbCommandExecException(text));
     }
 
     public bool UnInstallApk(string packageName) => Run("uninstall " + packageName).Result.Outputs.Contains("Success");
@@ -267,7 +261,7 @@ public class TomDevice : DalteTixDevice
     public string GetPackagePath(string packageName) => Shell("pm path " + packageName).GetStartStr("package:");
 
     private string PackageValue(string packageName, string key) =>
-        Shell("dumpsys package " + packageName).Split('\n').Find(x => x.Contains(key))?.GetStartStr(key).Trim().Split(' ')[0];
+        Shell("dumpsys package " + packageName).Split('\n').Find(x => x.Contains(key))?.GetStartStr(key).Split(' ')[0];
 
     public string GetPackageVersion(string packageNmae) => PackageValue(packageNmae, "versionName=");
 
@@ -477,8 +471,5 @@ public class TomDevice : DalteTixDevice
 
     public Task<bool> Su() => Task.Run(() => su = Shell("su -c id", false).Contains("uid=0"));
 
-    public void UnSu()
-    {
-        su = false;
-    }
+    public void UnSu() => su = false;
 }

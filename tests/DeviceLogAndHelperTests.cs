@@ -11,36 +11,25 @@ using static Xunit.Assert;
 public class DeviceLogAndHelperTests
 {
     [Fact]
-    public void DeviceLogWritesEachLevelToItsFile()
+    public void DeviceLogAndConversions()
     {
         DeviceLog.Log("info", 1);
         DeviceLog.Error("error", 2);
         "inline info".ToDeviceLog();
         "inline error".ToDeviceErrorLog();
-        var text = File.ReadAllText("DeviceLog.log");
-        All(new[] { "INFO info 1", "ERROR error 2", "INFO inline info", "ERROR inline error" }, x => Contains(x, text));
-    }
-
-    [Fact]
-    public void StringHelpers()
-    {
-        Equal(("a-1", "1,2", "xy"), ("{0}-{1}".Format("a", 1), new[] { 1, 2 }.JoinString(",", x => x.ToString()), "]a[xy]".GetCenterStr("[", "]")));
-        Equal(("b=c", "c", "a", "a b c"), ("a=b=c".GetStartStr("="), "a=b=c".GetStartStr("=", true), "a=b".GetEndStr("="), "a \t b\n\nc".Subn()));
-    }
-
-    [Fact]
-    public void ConversionsAndTheirFailures()
-    {
         Equal((DeviceState.Online, DeviceState.Online), ("Online".To<DeviceState>(), 2.To<DeviceState>()));
         Throws<FormatException>(() => "x1".To<int>());
-        Contains("转换错误 : x1", File.ReadAllText("DeviceLog.log"));
+        var text = File.ReadAllText("DeviceLog.log");
+        All(new[] { "INFO info 1", "ERROR error 2", "INFO inline info", "ERROR inline error", "ERROR 转换错误 : x1" }, x => Contains(x, text));
         var data = new { Serial = "s1", State = "Unauthorized" }.LowCopy(() => new DeviceData());
         Equal(("s1", DeviceState.Unauthorized), (data.Serial, data.State));
     }
 
     [Fact]
-    public void CollectionAndNumberHelpers()
+    public void StringCollectionAndNumberHelpers()
     {
+        Equal(("a-1", "1,2", "xy"), ("{0}-{1}".Format("a", 1), new[] { 1, 2 }.JoinString(",", x => x.ToString()), "]a[xy]".GetCenterStr("[", "]")));
+        Equal(("b=c", "c", "a", "a b c"), ("a=b=c".GetStartStr("="), "a=b=c".GetStartStr("=", true), "a=b".GetEndStr("="), "a \t b\n\nc".Subn()));
         var list = new List<int> { 1 };
         list.AppendRange(new[] { 2, 3 });
         Equal(new List<string> { "1", "2", "3" }, list.ConvertTo(x => x.ToString()));

@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using Xunit;
 using static Xunit.Assert;
 
-// Through TomDevice, against the stand-in device that stubs/device/start connects.
 public class DeviceTests
 {
     private const string App = "com.tom.app", Dir = "/data/local/tmp/tests/";
@@ -24,13 +23,10 @@ public class DeviceTests
 
     private static string Apk(string package, int minSdk = 21)
     {
-        var path = Path.GetTempFileName() + ".apk";
-        using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
-        using (var writer = new StreamWriter(zip.CreateEntry("AndroidManifest.xml").Open()))
-        {
-            writer.Write($"<manifest package=\"{package}\" android:versionName=\"1.2\"><uses-sdk android:minSdkVersion=\"{minSdk}\"/>");
-        }
-        return path;
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(dir + "/AndroidManifest.xml", $"<manifest package=\"{package}\" android:versionName=\"1.2\"><uses-sdk android:minSdkVersion=\"{minSdk}\"/>");
+        ZipFile.CreateFromDirectory(dir, dir + ".apk");
+        return dir + ".apk";
     }
 
     [Fact]
@@ -44,7 +40,7 @@ public class DeviceTests
     }
 
     [Fact]
-    public void BridgeServerAndDevices()
+    public void BridgeServerDevicesAndProperties()
     {
         Equal((true, new Version(1, 0, 41)), (device.IsServerRunning(), device.ServerVersion()));
         device.ReStartServer();
@@ -52,6 +48,8 @@ public class DeviceTests
         var data = device.TomDeviceData;
         Equal((DeviceState.Online, "Tom_Phone", "DalteTix"), (data.State, data.Model, data.Brand));
         Equal(DeviceState.Offline, new TomDevice("no-such").GetState());
+        Equal(("Tom_Phone", "DalteTix", 29, new Version(10, 0)), (device.Model(), device.Brand(), device.SdkVersion(), device.SystemVersion()));
+        Equal((AndroidAbi.x86_x64, true, "359881234567897"), (device.Abi(), device.Art(), device.GetDeviceImei()));
     }
 
     [Fact]
@@ -72,14 +70,7 @@ public class DeviceTests
     }
 
     [Fact]
-    public void Properties()
-    {
-        Equal(("Tom_Phone", "DalteTix", 29, new Version(10, 0)), (device.Model(), device.Brand(), device.SdkVersion(), device.SystemVersion()));
-        Equal((AndroidAbi.x86_x64, true, "359881234567897"), (device.Abi(), device.Art(), device.GetDeviceImei()));
-    }
-
-    [Fact]
-    public void Packages()
+    public void PackagesAndActivities()
     {
         device.UnInstallApk(App);
         device.InistallApk(Apk(App));
@@ -87,13 +78,6 @@ public class DeviceTests
         StartsWith("100", device.GetAppUid(App));
         Throws<AdbCommandExecException>(() => device.InistallApk(Apk(App)));
         Throws<InstallVersionNotSupportException>(() => device.InistallApk(Apk("com.tom.new", 99)));
-        True(device.UnInstallApk(App) && !device.GetPackages().ContainsKey(App));
-    }
-
-    [Fact]
-    public void Activities()
-    {
-        device.InistallApk(Apk(App), true);
         device.StartActivity(App + "/.Main", true);
         device.StartService(App + "/.Service");
         device.StopService(App + "/.Service");
@@ -101,6 +85,7 @@ public class DeviceTests
         Throws<AdbShellCommandException>(() => device.StartActivity("com.tom.none/.Main", false));
         device.KillProcess(App);
         Equal(0, device.GetPidByProcessName(App));
+        True(device.UnInstallApk(App) && !device.GetPackages().ContainsKey(App));
     }
 
     [Fact]

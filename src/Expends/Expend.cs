@@ -106,7 +106,6 @@ namespace DalteTix.Expends
             // = start.Length, a missing end gives -1 and Substring throws. Example: "a[xy]b" with
             // "[" and "]" gives startPos 2, end 4, result "xy".
             var startPos = str.IndexOf(start) + start.Length;
-            // Searches after start, so an end marker that also occurs before start is passed over.
             var end_pos = str.IndexOf(end, startPos);
             return str.Substring(startPos, end_pos - startPos);
         }

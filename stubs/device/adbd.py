@@ -6,7 +6,6 @@ import os, queue, re, signal, socket, struct, subprocess, sys, threading
 STATE, PORT = sys.argv[1], int(sys.argv[2]) if len(sys.argv) > 2 else 5555
 BIN, ROOT = os.path.join(os.path.dirname(os.path.abspath(__file__)), "bin"), os.path.join(STATE, "root")
 CNXN, OPEN, OKAY, WRTE, CLSE = (struct.unpack("<I", c)[0] for c in (b"CNXN", b"OPEN", b"OKAY", b"WRTE", b"CLSE"))
-CHUNK = 65536
 
 
 class Stream:
@@ -15,15 +14,18 @@ class Stream:
         self.inbox, self.data, self.ready = queue.Queue(), b"", threading.Semaphore(1)
 
     def write(self, data):  # each WRTE waits for the host's OKAY of the one before
-        for i in range(0, len(data), CHUNK):
+        for i in range(0, len(data), 65536):
             self.ready.acquire()
-            self.send(WRTE, self.local, self.remote, data[i:i + CHUNK])
+            self.send(WRTE, self.local, self.remote, data[i:i + 65536])
 
     def read(self, n):  # a closed stream ends its reader with a TypeError
         while len(self.data) < n:
             self.data += self.inbox.get()
         out, self.data = self.data[:n], self.data[n:]
         return out
+
+    def packet(self, kind, data=b""):  # sync: id, length, data
+        self.write(kind + struct.pack("<I", len(data)) + data)
 
     def close(self):
         self.inbox.put(None)
@@ -41,17 +43,13 @@ def shell(s, cmd):  # shell v2 packets: id (1 stdout, 2 stderr, 3 exit code), le
     p = s.proc = sh(cmd, stdout=subprocess.PIPE, stderr=subprocess.PIPE)
 
     def pump(f, kind):
-        for chunk in iter(lambda: os.read(f.fileno(), CHUNK), b""):
+        for chunk in iter(lambda: os.read(f.fileno(), 65536), b""):
             s.write(struct.pack("<BI", kind, len(chunk)) + chunk)
     err = threading.Thread(target=pump, args=(p.stderr, 2))
     err.start()
     pump(p.stdout, 1)
     err.join()
     s.write(struct.pack("<BIB", 3, 1, p.wait() & 255))
-
-
-def packet(kind, data=b""):
-    return kind + struct.pack("<I", len(data)) + data
 
 
 def sync(s):
@@ -72,12 +70,14 @@ def sync(s):
                 os.makedirs(os.path.dirname(path), exist_ok=True)
                 open(path, "wb").write(b"".join(parts))
                 os.chmod(path, int(mode) & 0o7777)
-                s.write(packet(b"OKAY"))
+                s.packet(b"OKAY")
             elif kind == b"RECV":
                 data = open(path, "rb").read()
-                s.write(b"".join(packet(b"DATA", data[i:i + CHUNK]) for i in range(0, len(data), CHUNK)) + packet(b"DONE"))
+                for i in range(0, len(data), 65536):
+                    s.packet(b"DATA", data[i:i + 65536])
+                s.packet(b"DONE")
         except OSError as e:
-            s.write(packet(b"FAIL", str(e).encode()))
+            s.packet(b"FAIL", str(e).encode())
         kind, path = request()
 
 
@@ -89,7 +89,7 @@ def service(s, name):
     elif kind == "sync":
         sync(s)
     elif kind == "remount":
-        s.write(b"remount succeeded\n" if root else b"remount failed: not running as root\n")
+        s.write(b"remount succeeded\n" if root else b"remount failed\n")
     elif kind in ("root", "unroot", "reboot"):  # no "restarting" in the answer: adb waits for no restart
         open(ROOT, "w").close() if kind == "root" else root and os.remove(ROOT)
         if kind == "reboot":

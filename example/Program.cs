@@ -1,4 +1,4 @@
-// Drives one device through DalteTix: the serial given as the argument, else the first Online device.
+// Drives the device that the argument names, else the first Online one.
 using DalteTix;
 using DalteTix.Enums;
 using System;

@@ -99,7 +99,10 @@ public class TomDevice : DalteTixDevice
     private TomShellReceiver Receive(string command, bool throwError, bool isAutoClose)
     {
         var (result, code) = RunShell(command);
-        if (throwError && (code != 0 || result.Errors.Count > 0)) throw Log(new AdbShellCommandException(Text(result)));
+        if (throwError && (code != 0 || result.Errors.Count > 0))
+        {
+            throw Log(new AdbShellCommandException((result.Errors.Count > 0 ? result.Errors : result.Outputs).JoinString("\n", x => x)));
+        }
         var receiver = new TomShellReceiver();
         result.Outputs.ForEach(receiver.AddOutput);
         if (isAutoClose) receiver.Flush();
@@ -235,8 +238,8 @@ public class TomDevice : DalteTixDevice
 
     public AndroidAbi Abi()
     {
-        var abi = GetProperty("ro.product.cpu.abi").Replace("x86_64", "x86_x64").Replace('-', '_');
-        return Enum.TryParse(abi, out AndroidAbi value) ? value : AndroidAbi.abi;
+        Enum.TryParse(GetProperty("ro.product.cpu.abi").Replace("x86_64", "x86_x64").Replace('-', '_'), out AndroidAbi abi);
+        return abi;
     }
 
     public bool Art() => SdkVersion() >= 21 || GetProperty("persist.sys.dalvik.vm.lib.2") == "libart.so"
@@ -260,8 +263,7 @@ public class TomDevice : DalteTixDevice
 
     public string GetPackagePath(string packageName) => Shell("pm path " + packageName).GetStartStr("package:");
 
-    private string PackageValue(string packageName, string key) =>
-        Shell("dumpsys package " + packageName).Split('\n').Find(x => x.Contains(key))?.GetStartStr(key).Split(' ')[0];
+    private string PackageValue(string packageName, string key) => Regex.Match(Shell("dumpsys package " + packageName), key + "(\\S*)").Groups[1].Value;
 
     public string GetPackageVersion(string packageNmae) => PackageValue(packageNmae, "versionName=");
 
@@ -298,11 +300,12 @@ public class TomDevice : DalteTixDevice
             var stat = line.GetStartStr("\t");
             var fields = StatFields(stat);
             var name = line.GetEndStr("\t");
+            Enum.TryParse(fields[0], out ProcessState state);
             return new DeviceProcess
             {
                 ProcessId = stat.GetEndStr(" ").To<int>(),
                 Name = name != "" ? name : stat.GetCenterStr("(", ")"),
-                State = Enum.TryParse(fields[0], out ProcessState state) ? state : ProcessState.Unknown,
+                State = state,
                 ParentProcessId = fields[1].To<int>(),
                 VirtualSize = fields[20].To<ulong>(),
                 ResidentSetSize = fields[21].To<int>(),

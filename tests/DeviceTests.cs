@@ -19,7 +19,7 @@ public class DeviceTests
 
     private string Sh(string command) => device.ShellAsync(command).Result.Result;
 
-    private int Background(string command) => int.Parse(Sh(command + " > /dev/null 2>&1 < /dev/null & echo $!"));
+    private int Background(string command) => int.Parse(Sh(command + " > /dev/null 2>&1 & echo $!"));
 
     private static string Apk(string package, int minSdk = 21)
     {

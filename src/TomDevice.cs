@@ -291,7 +291,11 @@ public class TomDevice : DalteTixDevice
 
     private static string[] StatFields(string stat) => stat.GetStartStr(")", true).Trim().Split(' ');
 
-    private static int StatTime(string stat) => StatFields(stat)[11].To<int>() + StatFields(stat)[12].To<int>();
+    private static int StatTime(string stat)
+    {
+        var fields = StatFields(stat);
+        return fields[11].To<int>() + fields[12].To<int>();
+    }
 
     public IEnumerable<DeviceProcess> GetAndroidProcesses() =>
         Shell("for p in /proc/[0-9]*; do echo \"$(tr '\\0' '\\n' < $p/cmdline | head -n 1)\t$(cat $p/stat)\"; done 2>/dev/null")

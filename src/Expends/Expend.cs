@@ -106,8 +106,8 @@ namespace DalteTix.Expends
             // = start.Length, a missing end gives -1 and Substring throws. Example: "a[xy]b" with
             // "[" and "]" gives startPos 2, end 4, result "xy".
             var startPos = str.IndexOf(start) + start.Length;
-            var end_pos = str.IndexOf(end, startPos);
-            return str.Substring(startPos, end_pos - startPos);
+            var endPos = str.IndexOf(end, startPos);
+            return str.Substring(startPos, endPos - startPos);
         }
 
         public static string GetStartStr(this string str, string start,bool islast = false)
@@ -121,8 +121,8 @@ namespace DalteTix.Expends
         public static string GetEndStr(this string str, string end)
         {
             // A missing end marker gives -1 and Substring throws ArgumentOutOfRangeException.
-            var end_pos = str.IndexOf(end);
-            return str.Substring(0, end_pos);
+            var endPos = str.IndexOf(end);
+            return str.Substring(0, endPos);
         }
 
         public static List<V> ConvertTo<T,V>(this IEnumerable<T> ts,Func<T,V> func)

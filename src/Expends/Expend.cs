@@ -144,15 +144,12 @@ namespace DalteTix.Expends
         {
             var result = create();
 
-            var tp = typeof(T);
-            var vp = typeof(V);
+            var sourceProperties = typeof(T).GetProperties();
+            var targetProperties = typeof(V).GetProperties();
 
-            var temp = tp.GetProperties();
-            var another = vp.GetProperties();
-
-            foreach (var item in temp)
+            foreach (var item in sourceProperties)
             {
-                var p = another.Where(x => x.Name.Equals(item.Name)).FirstOrDefault();
+                var p = targetProperties.Where(x => x.Name.Equals(item.Name)).FirstOrDefault();
                 if (p == null) continue;
                 object value = null;
 
